@@ -44,6 +44,7 @@ namespace MEdiaSpaceCore
 			blank.FormBorderStyle = FormBorderStyle.None;
 			blank.BackColor = Color.Black;
 			blank.TopMost = true;
+			blank.StartPosition = FormStartPosition.Manual;
 			blank.Bounds = Screen.PrimaryScreen.Bounds;
 			blank.KeyDown += new KeyEventHandler(blank_Input);
 			blank.MouseDown += new MouseEventHandler(blank_Input);
