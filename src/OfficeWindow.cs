@@ -544,6 +544,7 @@ namespace MEdiaSpaceOffice
 		{
 			ControlPanel cp = new ControlPanel(conn);
             cp.ShowDialog();
+			cp.Dispose();
 			cp = null;
 		}
 		
@@ -554,7 +555,7 @@ namespace MEdiaSpaceOffice
 		/// <param name="e">The arguments for this event.</param>
 		private void ifkit_InputChange(object sender, BitStateChangeEventArgs e)
 		{
-			if(e.Index == Settings.Default.DoorbellPort)
+			if(e.Index == Settings.Default.DoorbellPort && e.Value)
 			{
 				// Send the notification to the home node about the ringing doorbell.
 				conn.RingHomeDoorbell();

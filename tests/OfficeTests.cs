@@ -271,6 +271,7 @@ public class OfficeTests
 			home.Board.Add("attach 1");
 			home.Board.Add("input 3 true");
 			home.Board.Add("input 0 true");
+			home.Board.Add("input 0 false");
 			Assert.Equal("True", home.ExpectText("/home/doorbell"));
 			Assert.Throws<TimeoutException>(() => home.Expect("/home/doorbell", 500));
 		});
