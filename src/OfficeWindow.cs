@@ -124,8 +124,7 @@ namespace MEdiaSpaceOffice
 					return;
 				}
 			
-				bool success = conn.Connect(dlg.SelectedIP.ToString(), dlg.SelectedPort);
-				if(success)
+				if(conn.Connect(dlg.SelectedIP.ToString(), dlg.SelectedPort))
 				{
 					// Save the target IP and port as a UI convenience.
 					SaveConnectionSettings(dlg.SelectedIP.ToString(), dlg.SelectedPort);
@@ -238,9 +237,8 @@ namespace MEdiaSpaceOffice
 		{
 			ssaver.IsActive = true;
 			
-			string hostinfo = "";
 			string name = Dns.GetHostName();
-			hostinfo = name + " (";
+			string hostinfo = name + " (";
 			IPHostEntry host = Dns.GetHostEntry(name);
 			foreach(IPAddress ip in host.AddressList)
 				hostinfo = hostinfo + ip.ToString() + ", ";
@@ -545,7 +543,6 @@ namespace MEdiaSpaceOffice
 			ControlPanel cp = new ControlPanel(conn);
             cp.ShowDialog();
 			cp.Dispose();
-			cp = null;
 		}
 		
 		/// <summary>
