@@ -252,7 +252,7 @@ namespace MEdiaSpaceOffice
 		/// </summary>
 		/// <param name="sender">The sender object of this event.</param>
 		/// <param name="frame">The camera frame.</param>
-		private void video_LocalFrameReceived(object sender, System.Drawing.Bitmap frame)
+		private void video_LocalFrameReceived(object sender, Bitmap frame)
 		{
 			pbOutgoing.Image = frame;
 		}
@@ -262,7 +262,7 @@ namespace MEdiaSpaceOffice
 		/// </summary>
 		/// <param name="sender">The sender object of this event.</param>
 		/// <param name="frame">The camera frame.</param>
-		private void video_RemoteFrameReceived(object sender, System.Drawing.Bitmap frame)
+		private void video_RemoteFrameReceived(object sender, Bitmap frame)
 		{
 			pbIncoming.Image = frame;
 		}
@@ -323,9 +323,8 @@ namespace MEdiaSpaceOffice
 			if(sender != string.Empty)
 			{
 				txtChatOutput.SelectionFont = new Font(txtChatOutput.Font, FontStyle.Bold);
-				// The first letter is capitalised, so "home" at 3:05 PM becomes "Home [3:05 PM]:
-				// ".
-				txtChatOutput.AppendText(sender.Substring(0, 1).ToUpper() + sender.Substring(1, sender.Length - 1) +
+				// The first letter is capitalised, so "home" at 3:05 PM becomes "Home [3:05 PM]: ".
+				txtChatOutput.AppendText(sender.Substring(0, 1).ToUpper() + sender.Substring(1) +
 				                         " [" + DateTime.Now.ToString("h:mm tt") + "]: ");
 				txtChatOutput.SelectionFont = new Font(txtChatOutput.Font, FontStyle.Regular);
 			}
